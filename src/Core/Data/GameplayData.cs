@@ -1,0 +1,8 @@
+namespace Core.Data
+{
+    [System.Serializable]
+    public class GameplayData
+    {
+        public bool hasCompletedTutorial;
+    }
+}

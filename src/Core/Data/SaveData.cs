@@ -1,0 +1,11 @@
+namespace Core.Data
+{
+    /// <summary>
+    /// Everything written to the save file.
+    /// </summary>
+    [System.Serializable]
+    public class SaveData
+    {
+        public GameplayData Gameplay = new GameplayData();
+    }
+}
