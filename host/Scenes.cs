@@ -38,7 +38,7 @@ namespace Host
 
             Transform canvas = Canvas();
             GameObject settings = Ui("SettingsPanel", canvas, false);
-            Text("SettingsTitle", settings.transform).gameObject.AddComponent<LocalizedText>().LocalizationKey = "settings_title";
+            Text("SettingsTitle", settings.transform).gameObject.AddComponent<LocalizedText>().LocalizationKey = "ui.settings";
             var switcher = settings.AddComponent<Examples.LanguageSwitcherExample>();
             Set(switcher, "_englishButton", Button("EnglishButton", settings.transform, "English"));
             Set(switcher, "_russianButton", Button("RussianButton", settings.transform, "Русский"));

@@ -75,11 +75,6 @@ namespace UI
             if (_settingsPanel != null) _settingsPanel.SetActive(true);
         }
 
-        public void CloseSettings()
-        {
-            if (_settingsPanel != null) _settingsPanel.SetActive(false);
-        }
-
         public void QuitGame()
         {
             Application.Quit();

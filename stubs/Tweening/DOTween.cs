@@ -27,6 +27,7 @@ namespace DG.Tweening
         internal Sequence parent;
         internal TweenCallback onStart, onComplete;
         internal float position;              // elapsed time over all loops
+        internal double elapsed;              // root tweens sum frame times in double, as the engine's clock does
         int lastLoop;
 
         internal float FullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
@@ -49,6 +50,13 @@ namespace DG.Tweening
             float t = duration > 0 && !end ? Mathf.Clamp(pos - loop * duration, 0f, duration) : duration;
             bool back = loopType == LoopType.Yoyo && loop % 2 == 1;
             float p = duration > 0 ? t / duration : 1f;
+            if (loop > lastLoop && duration > 0)
+            {
+                // Finish the loop left behind first, so its last callbacks fire.
+                bool prevBack = loopType == LoopType.Yoyo && lastLoop % 2 == 1;
+                Render(prevBack ? 0f : 1f, prevBack, false, callbacks);
+                if (!active) return false;
+            }
             bool newLoop = loop != lastLoop;
             lastLoop = loop;
             Render(back ? 1f - p : p, back, newLoop, callbacks);
@@ -205,7 +213,8 @@ namespace DG.Tweening
                     t.EnsureStarted();
                     if (!t.playedOnce) { t.playedOnce = true; Call(t.onStart); }
                     if (!t.active) continue;
-                    if (t.Goto(t.position + (t.unscaled ? Time.unscaledDeltaTime : Time.deltaTime), true)) Call(t.onComplete);
+                    t.elapsed += t.unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
+                    if (t.Goto((float)t.elapsed, true)) Call(t.onComplete);
                     if (t.complete) t.Deactivate();
                 }
                 catch (Exception e) { Debug.LogException(e); t.Deactivate(); }
