@@ -49,6 +49,10 @@ namespace Tests
             return go.GetComponent<T>();
         }
 
+        protected static void At(string command, Vector3 p) => Do(FormattableString.Invariant($"{command} {p.x} {p.y}"));
+
+        protected static UnityEngine.UI.Image Bar(Component owner) => owner.GetComponentInChildren<UnityEngine.UI.Image>(true);
+
         protected static string Text(string name) => Find<TMP_Text>(name).text;
 
         protected static bool Shown(string name) => GameObject.Find(name) != null;
