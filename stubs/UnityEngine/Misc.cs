@@ -110,7 +110,7 @@ namespace UnityEngine
             {
                 string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
                 return !string.IsNullOrEmpty(dir) ? dir
-                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".parasite-colony");
+                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".colony-game");
             }
         }
         public static bool isPlaying => true;
