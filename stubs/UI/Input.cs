@@ -12,7 +12,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         internal bool m_Pressed;
         public bool wasPressedThisFrame => m_Pressed;
-        public bool isPressed => m_Pressed;
     }
 
     public class KeyControl : ButtonControl { }

@@ -14,7 +14,6 @@ namespace UnityEngine
         internal Transform() { }
 
         public Vector3 localPosition { get { ThrowIfDestroyed(); return _lp; } set { ThrowIfDestroyed(); _lp = value; } }
-        public Quaternion localRotation { get { ThrowIfDestroyed(); return _lr; } set { ThrowIfDestroyed(); _lr = value; } }
         public Vector3 localScale { get { ThrowIfDestroyed(); return _ls; } set { ThrowIfDestroyed(); _ls = value; } }
 
         public Vector3 position
