@@ -178,7 +178,7 @@ public class Colony : MonoBehaviour, IDamageable
         float pMult = Core.Upgrades.UpgradeManager.Instance != null ?
                       Core.Upgrades.UpgradeManager.Instance.HealthMult : 1f;
 
-        float targetMax = _baseMaxHealth * newMult * pMult;
+        float targetMax = _baseMaxHealth * newMult * pMult * (_isMother ? 1f : _droneHealthMultiplier);
 
         if (oldMax > 0)
         {

@@ -15,8 +15,6 @@ namespace Tests
     {
         private static Colony[] Drones => All<Colony>().Where(c => !c.IsMother).ToArray();
 
-        private static int Count(string sound) => AudioSource.Played.Count(l => l.Contains(sound));
-
         /// <summary>The first enemy that comes within 4 of the mother, past the rock.</summary>
         private static EnemyUnit Near()
         {

@@ -66,5 +66,7 @@ namespace Tests
         protected static bool Logged(string part) => Debug.Lines.Any(l => l.Contains(part));
 
         protected static bool Sounded(string part) => AudioSource.Played.Any(l => l.Contains(part));
+
+        protected static int Count(string sound) => AudioSource.Played.Count(l => l.Contains(sound));
     }
 }

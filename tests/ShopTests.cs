@@ -48,13 +48,18 @@ namespace Tests
         public void ShopShowsLevelsAndPricesSellsWhatIsAffordableAndLocksPlayWhileOpen()
         {
             StartPlaying();
+            Do("rclick 0 -5", "wait 0.5");
+            BiomassManager.Instance.AddBiomass(30);
+            Colony drone = All<Colony>().Single(c => !c.IsMother);
+            drone.TakeDamage(5f);
             Do("press ShopButton", "wait 0.5");
             Assert.True(UnifiedUIController.IsGameplayBlocked);
             string[] stats = { "Damage", "Speed", "Range", "Health" };
             Assert.Equal(new[] { "0", "0", "0", "0" }, stats.Select(s => Text(s + "Level")));
             Assert.Equal(new[] { "25", "20", "30", "10" }, stats.Select(s => Text(s + "Price")));
+            int shots = Count("tentacle_shoot");
             Do("click 5 -5", "wait 0.3");
-            Assert.False(Sounded("tentacle_shoot"));
+            Assert.Equal(shots, Count("tentacle_shoot"));
 
             int before = Biomass;
             Do("press DamageBuyButton");
@@ -65,17 +70,20 @@ namespace Tests
             Color grey = new Color(0.5f, 0.5f, 0.5f, 1f), green = new Color(0.2f, 0.8f, 0.2f, 1f);
             Assert.Equal(new[] { grey, green, grey, green }, buy.Select(b => b.image.color));
 
-            float max = Mother.maxHealth;
+            float max = Mother.maxHealth, ratio = Bar(drone).fillAmount;
             Do("press HealthBuyButton");
             Assert.Equal(("1", "20"), (Text("HealthLevel"), Text("HealthPrice")));
             Assert.Equal(max * 1.15f, Mother.maxHealth, 3);
+            // A living drone keeps its drone factor (0.25) and its health ratio.
+            Assert.Equal(100f * Colony.StageHPMultiplier * 1.15f * 0.25f, drone.maxHealth, 3);
+            Assert.Equal(ratio, Bar(drone).fillAmount, 3);
 
             Do("press CloseShopButton");
             Assert.False(Shown("UpgradeShop") || UnifiedUIController.IsGameplayBlocked);
             // Damage ×1.25: a tentacle now hits a crawler for 12.5, not 10.
             Assert.True(WaitFor(() => Near(5f) != null, 15f));
             At("click", Near(5f).transform.position);
-            Assert.True(Sounded("tentacle_shoot"));
+            Assert.Equal(shots + 1, Count("tentacle_shoot"));
             Do("wait 0.3");
             Assert.Equal("12", Assert.Single(Popups()));
         }
