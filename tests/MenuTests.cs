@@ -253,10 +253,13 @@ namespace Tests
         }
 
         [Fact]
-        public void TextJobDisablersWarnAtBoot()
+        public void TextJobDisablersSwitchTheTextJobsOffAtBoot()
         {
-            Assert.True(Logged("[Warning] UITextJobFixer: UITKTextJobSystem type not found"));
-            Assert.True(Logged("[Warning] UITK Text Job System type not found"));
+            var jobs = typeof(UnityEngine.UIElements.UIDocument).Assembly.GetType("UnityEngine.UIElements.UITKTextJobSystem");
+            Assert.False((bool)jobs.GetProperty("enabled").GetValue(null));
+            Assert.True(Logged("[Log] UITextJobFixer: disabled UITK text jobs via enabled property."));
+            Assert.True(Logged("[Log] UITK Text Job System disabled successfully."));
+            Assert.False(Logged("[Warning] UITextJobFixer") || Logged("[Warning] UITK Text Job System"));
         }
     }
 }

@@ -157,4 +157,10 @@ namespace UnityEngine.UIElements
             return parts.Count > 0 ? string.Join(" ", parts) : null;
         }
     }
+
+    // The engine's switch for UI Toolkit's threaded text jobs; the game's start-up scripts turn it off.
+    internal static class UITKTextJobSystem
+    {
+        public static bool enabled { get; set; } = true;
+    }
 }
