@@ -113,7 +113,7 @@ namespace Host
             shopButton.gameObject.AddComponent<Template.UI.UIHoverEffect>();
 
             GameObject pausePanel = Ui("PausePanel", canvas, false);
-            Button("PauseButton", hud.transform, "Pause", settings.TogglePause, () => pausePanel.SetActive(true));
+            Button("PauseButton", hud.transform, "Pause", settings.TogglePause, () => pausePanel.SetActive(Time.timeScale == 0f));
             Button("ResumeButton", pausePanel.transform, "Resume", settings.ResumeGame, () => pausePanel.SetActive(false));
             Button("MainMenuButton", pausePanel.transform, "Main menu", settings.ReturnToMainMenu);
 

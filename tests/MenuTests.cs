@@ -194,6 +194,7 @@ namespace Tests
 
             Do("press PauseButton", "press PauseButton");
             Assert.Equal(1f, Time.timeScale);
+            Assert.False(Shown("PausePanel"));
             Do("press PauseButton", "press MainMenuButton");
             Assert.Equal("MainMenu", Scene);
             Assert.Equal(1f, Time.timeScale);

@@ -205,9 +205,13 @@ namespace Tests
             Assert.Equal("18", Text("BiomassValue"));
             // Short of biomass: the value flashes red and turns white again.
             TMP_Text biomass = Find<TMP_Text>("BiomassValue");
+            Vector3 place = biomass.transform.localPosition;
             Do("rclick -5 5", "wait 0.1");
             Assert.True(biomass.color.r == 1f && biomass.color.g < 0.3f, biomass.color.ToString());
-            Do("wait 0.4");
+            // A biomass change during the shake ends it where it began.
+            Do("click 5 -5", "wait 0.1");
+            Assert.Equal(place, biomass.transform.localPosition);
+            Do("wait 0.3");
             Assert.Equal(Color.white, biomass.color);
 
             Assert.True(WaitFor(() => Text("WaveValue") == "2 / 2", 60f, true));

@@ -124,7 +124,7 @@ namespace UI
                 _biomassValueText.text = evt.CurrentValue.ToString();
                 
                 // Полный сброс состояния перед анимацией, чтобы цифра не исчезала
-                _biomassValueText.transform.DOKill();
+                _biomassValueText.transform.DOKill(true);
                 // Punches are relative to the current scale. Without this reset, a punch started
                 // mid-punch would begin from an inflated scale. This one peaks near 1.2 and
                 // settles back in 0.2 s.
