@@ -47,7 +47,7 @@ namespace Host
             }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
             {
-                Console.WriteLine("commands: wait S | click X Y | rclick X Y | point X Y | key K | press NAME | screen | quit");
+                Console.WriteLine("commands: wait S | click X Y | rclick X Y | point X Y | key K | press NAME | hover NAME | screen | quit");
             }
             if (word[0] == "quit") return false;
             if (Engine.QuitRequested)
@@ -71,6 +71,7 @@ namespace Host
                     var world = new Vector3(Number(word, 1), Number(word, 2), 0f);
                     Mouse.current.Warp(Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(world) : (Vector2)world);
                     if (word[0] != "point") Mouse.current.Press(word[0] == "rclick");
+                    UIInput.Leave();
                     Engine.Step();
                     break;
                 case "key":
@@ -79,6 +80,10 @@ namespace Host
                     break;
                 case "press":
                     if (!UIInput.Press(word[1])) Console.WriteLine($"(no button {word[1]} to press)");
+                    Engine.Step();
+                    break;
+                case "hover":
+                    if (!UIInput.Hover(word[1])) Console.WriteLine($"(no element {word[1]} to hover)");
                     Engine.Step();
                     break;
                 case "screen":

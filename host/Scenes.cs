@@ -110,7 +110,12 @@ namespace Host
             Set(hudController, "_colonyCostValueText", Text("ColonyCostValue", hud.transform));
             Set(hudController, "_canvasGroup", hudGroup);
             Button shopButton = Button("ShopButton", hud.transform, "Upgrades", unified.OpenUpgradeShop);
-            shopButton.gameObject.AddComponent<Template.UI.UIHoverEffect>();
+            var hover = shopButton.gameObject.AddComponent<Template.UI.UIHoverEffect>();
+            var enter = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
+            enter.callback.AddPersistentListener(_ => hover.SetHoverState());
+            var exit = new EventTrigger.Entry { eventID = EventTriggerType.PointerExit };
+            exit.callback.AddPersistentListener(_ => hover.SetNormalState());
+            shopButton.gameObject.AddComponent<EventTrigger>().triggers.AddRange(new[] { enter, exit });
 
             GameObject pausePanel = Ui("PausePanel", canvas, false);
             Button("PauseButton", hud.transform, "Pause", settings.TogglePause, () => pausePanel.SetActive(Time.timeScale == 0f));

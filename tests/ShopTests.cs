@@ -294,11 +294,12 @@ namespace Tests
         {
             StartPlaying();
             Image image = Find<Image>("ShopButton");
-            var hover = image.GetComponent<Template.UI.UIHoverEffect>();
             Assert.Equal(new Color(1f, 1f, 1f, 0.1f), image.color);
-            hover.SetHoverState();
+            Do("hover ShopButton");
             Assert.Equal(new Color(1f, 1f, 1f, 0.3f), image.color);
-            hover.SetNormalState();
+            Do("hover PauseButton");
+            Assert.Equal(0.1f, image.color.a, 3);
+            Do("hover ShopButton", "point 3 3");
             Assert.Equal(0.1f, image.color.a, 3);
         }
 

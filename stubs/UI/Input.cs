@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input System package (UnityEngine.InputSystem) and for the player's
-// pointer reaching UI buttons (UIInput): the engine and its devices are not available here.
+// pointer reaching UI elements (UIInput): the engine and its devices are not available here.
 // The host feeds input: a press is seen (wasPressedThisFrame) during the next Engine.Step() and
 // cleared when that frame ends (Engine.FrameEnded); Engine.Resetting clears all input state.
 using System;
@@ -87,6 +87,9 @@ namespace UnityEngine.EventSystems
     // element's name for UI Toolkit). Returns false when there is none or it can't take the click.
     public static class UIInput
     {
+        static GameObject s_Over;
+        static UIInput() { Engine.Resetting += () => s_Over = null; }
+
         public static bool Press(string name)
         {
             var buttons = Object.FindObjectsByType<UnityEngine.UI.Button>(FindObjectsSortMode.None)
@@ -104,6 +107,32 @@ namespace UnityEngine.EventSystems
                     if (e.name == name && e.Click()) return true;
             }
             return false;
+        }
+
+        // The pointer moves onto the active UI element of that name: the element it was over gets
+        // PointerExit, this one PointerEnter. Returns false when there is none.
+        public static bool Hover(string name)
+        {
+            var target = Object.FindObjectsByType<RectTransform>(FindObjectsSortMode.None)
+                .FirstOrDefault(r => r.gameObject.name == name);
+            if (target == null) return false;
+            if (target.gameObject == s_Over) return true;
+            Leave();
+            s_Over = target.gameObject;
+            Send(EventTriggerType.PointerEnter);
+            return true;
+        }
+
+        // The pointer leaves the UI element it was over (it moved into the world).
+        public static void Leave()
+        {
+            if (s_Over != null) Send(EventTriggerType.PointerExit);
+            s_Over = null;
+        }
+
+        static void Send(EventTriggerType id)
+        {
+            foreach (var trigger in s_Over.GetComponents<EventTrigger>()) trigger.Execute(id, new PointerEventData(EventSystem.current));
         }
     }
 }

@@ -36,10 +36,35 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
     }
 
-    public class PointerEventData
+    public class BaseEventData { }
+
+    public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) { }
         public Vector2 position { get; set; }
+    }
+
+    public enum EventTriggerType { PointerEnter, PointerExit }
+
+    // Runs its entries' callbacks for the pointer events that UIInput.Hover sends to its GameObject.
+    public class EventTrigger : MonoBehaviour
+    {
+        [Serializable]
+        public class TriggerEvent : UnityEvent<BaseEventData> { }
+
+        [Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        public List<Entry> triggers = new List<Entry>();
+
+        internal void Execute(EventTriggerType id, BaseEventData data)
+        {
+            foreach (var entry in triggers) if (entry.eventID == id) entry.callback.Invoke(data);
+        }
     }
 
     public struct RaycastResult
