@@ -220,6 +220,7 @@ namespace Host
         private static void TutorialPanel(Transform canvas, TutorialConfig tutorial)
         {
             GameObject panel = Ui("TutorialPanel", canvas);
+            panel.AddComponent<CanvasGroup>();
             var title = Text("TutorialTitle", panel.transform).gameObject.AddComponent<LocalizedText>();
             var content = Text("TutorialContent", panel.transform).gameObject.AddComponent<LocalizedText>();
             TextMeshProUGUI counter = Text("PageCounter", panel.transform);

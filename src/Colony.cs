@@ -438,6 +438,8 @@ public class Colony : MonoBehaviour, IDamageable
     void OnDestroy()
     {
         if (_autoShootCoroutine != null) StopCoroutine(_autoShootCoroutine);
+        // Pooled tentacles are root objects: the inactive ones go with their colony.
+        _tentaclePool?.Clear();
 
         if (ColonyManager.Instance != null)
             ColonyManager.Instance.UnregisterColony(this);

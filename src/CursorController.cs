@@ -38,6 +38,7 @@ public class CursorController : MonoBehaviour
 
     private Vector2 _currentVelocity;
     private Vector2 _currentPos;
+    private bool _isUiMode;
 
     void Awake()
     {
@@ -95,8 +96,8 @@ public class CursorController : MonoBehaviour
     // --- НОВЫЙ МЕТОД ОБНОВЛЕНИЯ ВИЗУАЛА ---
     void UpdateVisuals(Vector2 mousePos)
     {
-        // 1. Check Nest Existence
-        if (ColonyManager.Instance == null)
+        // 1. Check Nest Existence (in UI mode the tether and ghost stay hidden)
+        if (ColonyManager.Instance == null || _isUiMode)
         {
             return;
         }
@@ -184,6 +185,7 @@ public class CursorController : MonoBehaviour
     public void SetUiMode(bool isUi)
     {
         // При входе в UI показываем системный курсор, прячем призраков
+        _isUiMode = isUi;
         if (_lineRenderer != null) _lineRenderer.enabled = !isUi;
         if (ghostSprite != null) ghostSprite.enabled = !isUi;
         

@@ -231,10 +231,11 @@ public class DamagePopup : MonoBehaviour, Core.Pooling.IPoolable
         // Start fresh sequence to ensure sequence completion callback is attached
         _sequence = DOTween.Sequence();
 
-        // Kill any mesh color tweens (we'll apply a new fade)
+        // Complete any mesh color tweens (we'll apply a new fade), so AddAmount's reset to full
+        // alpha takes effect
         if (_textMesh != null)
         {
-            _textMesh.DOKill();
+            _textMesh.DOKill(true);
         }
 
         if (extraDelay > 0f)

@@ -70,7 +70,7 @@ public class EnemyUnit : MonoBehaviour, IDamageable
         _currentHealth = maxHealth;
 
         // Стагнация атаки при спавне
-        _lastAttackTime = Random.Range(0f, attackRate);
+        _lastAttackTime = Time.time + Random.Range(0f, attackRate);
         _isDying = false;
 
         // ВАЖНО: Если хелсбар от прошлого юнита залип, сбрасываем его

@@ -112,14 +112,14 @@ public class EnvironmentManager : MonoBehaviour
 
     public async UniTask TransitionEnvironment(StageConfig newStageConfig)
     {
-        // Without the fade image or container nothing happens here, not even the swap.
-        if (_backgroundFadeImage == null || _environmentContainer == null) return;
+        // Without the container nothing happens here, not even the swap.
+        if (_environmentContainer == null) return;
 
         // --- 1. PREP (Camera Zoom) ---
         var cam = Camera.main;
-        if (cam == null)
+        if (cam == null || _backgroundFadeImage == null)
         {
-            // Without a main camera there is nothing to zoom, so the swap happens with no fade.
+            // Without a main camera or the fade image, the swap happens with no fade.
             SwapEnvironmentImmediate(newStageConfig);
             return;
         }

@@ -85,10 +85,10 @@ public class QualitySettingsDebugger : MonoBehaviour
         // eighth.
         switch (mipmapLimit)
         {
-            case 0: return "Low (Full Resolution)";
-            case 1: return "Medium (Half Resolution)";
-            case 2: return "High (Quarter Resolution)";
-            case 3: return "Ultra (Eighth Resolution)";
+            case 0: return "Ultra (Full Resolution)";
+            case 1: return "High (Half Resolution)";
+            case 2: return "Medium (Quarter Resolution)";
+            case 3: return "Low (Eighth Resolution)";
             // Any limit above 3 is shown as its raw number.
             default: return $"Unknown ({mipmapLimit})";
         }

@@ -131,7 +131,7 @@ public class Tentacle : MonoBehaviour
         }
 
         // Check for arrival at target
-        if ((_currentHeadPos - _targetPos).sqrMagnitude < 0.001f)
+        if (_isActive && (_currentHeadPos - _targetPos).sqrMagnitude < 0.001f)
         {
             OnTargetReached();
         }
@@ -158,7 +158,7 @@ public class Tentacle : MonoBehaviour
         int layerMask = _config.enemyLayer | _config.obstructionLayer;
 
         // Hits are handled in array order. The first obstruction in that order despawns the
-        // tentacle and skips the remaining hits.
+        // tentacle, skips the remaining hits and the arrival.
         var hits = Physics2D.CircleCastAll(_startPos, checkRadius, dir.normalized, dist, layerMask);
 
         foreach (var hit in hits)
@@ -263,9 +263,10 @@ public class Tentacle : MonoBehaviour
 
     private void DealDamage()
     {
-        // Only the first enemy collider within 0.5 units of the end is damaged.
+        // Only the first enemy collider within 0.5 units of the end is damaged, unless the line
+        // already hit it.
         Collider2D col = Physics2D.OverlapCircle(_targetPos, 0.5f, _config.enemyLayer);
-        if (col != null && col != _sourceCollider)
+        if (col != null && col != _sourceCollider && !_hitTargets.Contains(col.gameObject.GetInstanceID()))
         {
             IDamageable damageable = col.GetComponent<IDamageable>();
             if (damageable != null)

@@ -132,10 +132,10 @@ public class TutorialController : MonoBehaviour
         var target = btn.targetGraphic;
         if (target != null) target.raycastTarget = interactable;
 
-        // Changes reach the nearest parent CanvasGroup, so every control under that group follows
-        // this button's state.
+        // Enabling also opens the nearest parent CanvasGroup; disabling leaves it, so the other
+        // controls under that group stay usable.
         var parentCg = btn.gameObject.GetComponentInParent<CanvasGroup>();
-        if (parentCg != null)
+        if (parentCg != null && interactable)
         {
             parentCg.interactable = interactable;
             parentCg.blocksRaycasts = interactable;

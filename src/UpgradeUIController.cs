@@ -144,10 +144,10 @@ public class UpgradeUIController : MonoBehaviour
         EventBus<UpgradeAppliedEvent>.Unbind(OnUpgradeApplied);
         EventBus<MutationPurchasedEvent>.Unbind(OnMutationPurchased);
 
-        _damageBuyButton.onClick.RemoveAllListeners();
-        _speedBuyButton.onClick.RemoveAllListeners();
-        _rangeBuyButton.onClick.RemoveAllListeners();
-        _healthBuyButton.onClick.RemoveAllListeners();
+        _damageBuyButton?.onClick.RemoveAllListeners();
+        _speedBuyButton?.onClick.RemoveAllListeners();
+        _rangeBuyButton?.onClick.RemoveAllListeners();
+        _healthBuyButton?.onClick.RemoveAllListeners();
 
         if (mutationSlots != null)
         {
@@ -639,10 +639,9 @@ public class UpgradeUIController : MonoBehaviour
             for (int i = 0; i < mutationSlots.Length; i++)
             {
                 var slotRef = mutationSlots[i];
-                if (slotRef == null || slotRef.container == null) continue;
+                // Slots that UpdateUI just hid have no mutation on offer and stay hidden.
+                if (slotRef == null || slotRef.container == null || !slotRef.container.activeSelf) continue;
 
-                // Every slot container with a reference is switched on here, including ones that
-                // UpdateUI just hid.
                 slotRef.container.SetActive(true);
                 // Fading needs a CanvasGroup on each slot container. One is added when it is
                 // absent and stays on the container afterwards.
@@ -752,7 +751,8 @@ public class UpgradeUIController : MonoBehaviour
             for (int i = 0; i < mutationSlots.Length; i++)
             {
                 var slotRef = mutationSlots[i];
-                if (slotRef == null || slotRef.container == null) continue;
+                // A slot hidden by the last refresh has no mutation on offer and stays hidden.
+                if (slotRef == null || slotRef.container == null || !slotRef.container.activeSelf) continue;
 
                 slotRef.container.SetActive(true);
                 var slotGroup = slotRef.container.GetComponent<CanvasGroup>();

@@ -136,6 +136,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ATentacleEndsOnceAtTheRockAndHitsItsTargetOnce()
+        {
+            StartPlaying();
+            // The head reaches its end on the frame the line first touches the rock: it stops there.
+            Do("click -5.95 0", "wait 0.5");
+            Assert.False(Sounded("tentacle_hit"));
+            Do("click 5 -5", "click 5 -6");
+            Assert.Equal(2, All<Tentacle>().Length);
+
+            // A drone's shot (half of 10) at the crawler biting it hits once, along the line or at the end.
+            Do("rclick -10 3", "wait 1");
+            Colony drone = Assert.Single(Drones);
+            EnemyUnit crawler = null;
+            for (int i = 0; i < 200 && crawler == null; i++, Do("wait 0.05"))
+            {
+                crawler = All<EnemyUnit>().FirstOrDefault(e => Vector2.Distance(e.transform.position, drone.transform.position) < 1.5f);
+            }
+            At("click", crawler.transform.position);
+            Do("wait 0.3");
+            Assert.True(crawler.gameObject.activeInHierarchy);
+            Assert.Equal(0.5f, Bar(crawler).fillAmount, 3);
+        }
+
+        [Fact]
         public void ExpandClickBuildsADroneOnlyOnFreeGround()
         {
             StartPlaying();

@@ -208,6 +208,10 @@ namespace Tests
             Vector3 place = biomass.transform.localPosition;
             Do("rclick -5 5", "wait 0.1");
             Assert.True(biomass.color.r == 1f && biomass.color.g < 0.3f, biomass.color.ToString());
+            // A second warning during the shake: the shakes end where they began.
+            Do("rclick -5 5", "wait 0.5");
+            Assert.Equal(place, biomass.transform.localPosition);
+            Do("rclick -5 5", "wait 0.1");
             // A biomass change during the shake ends it where it began.
             Do("click 5 -5", "wait 0.1");
             Assert.Equal(place, biomass.transform.localPosition);
@@ -240,6 +244,9 @@ namespace Tests
             Assert.True(WaitFor(() => mother.fillAmount < 0.95f, 20f));
             Assert.Equal(0.9f, mother.fillAmount, 3);
             Assert.Equal("10", Assert.Single(Popups()));
+            // The second bite came while the first had begun to fade: the text is back at full alpha.
+            Do("wait 0.3");
+            Assert.Equal(1f, Assert.Single(All<DamagePopup>()).GetComponent<TMP_Text>().alpha);
         }
 
         [Fact]
@@ -260,6 +267,11 @@ namespace Tests
             // A drone nearer the cursor than the mother anchors the tether.
             Do("rclick 5 5", "wait 0.5", "point 8 5", "wait 0.3");
             Assert.Equal(new Vector3(5f, 5f, 0f), line.GetPosition(0));
+            // The open shop hides the tether and the ghost; closing it brings them back.
+            Do("press ShopButton", "wait 0.3");
+            Assert.False(line.enabled || ghost.enabled);
+            Do("press CloseShopButton", "wait 0.1");
+            Assert.True(line.enabled && ghost.enabled);
         }
 
         [Fact]

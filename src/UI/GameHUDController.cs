@@ -142,6 +142,7 @@ namespace UI
             {
                 // Убиваем анимацию цвета и позиции, чтобы не перекрывались
                 _biomassValueText.DOKill();
+                _biomassValueText.transform.DOKill(true);
                 
                 // Мигаем красным и трясемся
                 _biomassValueText.color = Color.white; // На всякий случай сброс

@@ -195,9 +195,9 @@ namespace UI
         }
 
         /// <summary>
-        /// Applies one interactable state to the button, its Image, its target graphic and the
-        /// nearest parent CanvasGroup. Turning it off therefore also turns off every control under
-        /// that CanvasGroup.
+        /// Applies one interactable state to the button, its Image and its target graphic. Turning
+        /// it on also opens the nearest parent CanvasGroup; turning it off leaves that group, so the
+        /// other controls under it stay usable.
         /// </summary>
         private void EnsureButtonInteractable(Button btn, bool interactable)
         {
@@ -220,9 +220,9 @@ namespace UI
                 target.raycastTarget = interactable;
             }
 
-            // Find parent CanvasGroup (if any) and set interactable state
+            // Find parent CanvasGroup (if any) and open it when enabling
             var cg = btn.gameObject.GetComponentInParent<CanvasGroup>();
-            if (cg != null)
+            if (cg != null && interactable)
             {
                 cg.interactable = interactable;
                 cg.blocksRaycasts = interactable;

@@ -41,6 +41,7 @@ namespace UI
         public void SetGameplayLock(bool locked)
         {
             IsGameplayBlocked = locked;
+            if (CursorController.Instance != null) CursorController.Instance.SetUiMode(locked);
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ namespace UnityEngine.Pool
     {
         T Get();
         void Release(T element);
+        void Clear();
     }
 
     public class ObjectPool<T> : IObjectPool<T> where T : class
@@ -46,6 +47,12 @@ namespace UnityEngine.Pool
             _onRelease?.Invoke(element);
             if (_stack.Count < _maxSize) _stack.Add(element);
             else _onDestroy?.Invoke(element);
+        }
+
+        public void Clear()
+        {
+            foreach (var e in _stack) _onDestroy?.Invoke(e);
+            _stack.Clear();
         }
     }
 }
