@@ -175,10 +175,10 @@ public class Colony : MonoBehaviour, IDamageable
 
         float oldMax = maxHealth;
 
-        float pMult = Core.Upgrades.UpgradeManager.Instance != null ?
+        float upgradeHealthMult = Core.Upgrades.UpgradeManager.Instance != null ?
                       Core.Upgrades.UpgradeManager.Instance.HealthMult : 1f;
 
-        float targetMax = _baseMaxHealth * newMult * pMult * (_isMother ? 1f : _droneHealthMultiplier);
+        float targetMax = _baseMaxHealth * newMult * upgradeHealthMult * (_isMother ? 1f : _droneHealthMultiplier);
 
         if (oldMax > 0)
         {
@@ -368,13 +368,13 @@ public class Colony : MonoBehaviour, IDamageable
         Vector2 dir = (target - (Vector2)transform.position).normalized;
         float dist = Vector2.Distance(transform.position, target);
 
-        float angle1 = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
+        float baseAngle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
 
         float[] offsets = { -15f, 15f };
 
         foreach (float offset in offsets)
         {
-            float angle = (angle1 + offset) * Mathf.Deg2Rad;
+            float angle = (baseAngle + offset) * Mathf.Deg2Rad;
             Vector2 newTarget = (Vector2)transform.position + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * dist;
 
             Tentacle t = _tentaclePool.Get();
@@ -418,7 +418,7 @@ public class Colony : MonoBehaviour, IDamageable
 
         if (hit != null)
         {
-            GameObject obj = Core.Pooling.PoolManager.Instance.Spawn(config.slimeProjectilePrefab, transform.position, Quaternion.identity);
+            GameObject obj = PoolManager.Instance.Spawn(config.slimeProjectilePrefab, transform.position, Quaternion.identity);
             SlimeProjectile p = obj.GetComponent<SlimeProjectile>();
 
             if (p != null)

@@ -23,7 +23,7 @@ public class ColonyManager : MonoBehaviour
         Instance = this;
     }
 
-    // Обновлённый метод регистрации: при слиянии колония регистрируется без отправки события
+    // Регистрация: при слиянии колония регистрируется без отправки события
     public void RegisterColony(Colony colony)
     {
         if (_isMerging)
@@ -35,7 +35,7 @@ public class ColonyManager : MonoBehaviour
         EventBus<ColonyCountChangedEvent>.Raise(new ColonyCountChangedEvent(_colonies.Count));
     }
 
-    // Обновлённый метод удаления: при слиянии удаление не ведёт к рекурсивному вызову OnMotherColonyDied
+    // Удаление: при слиянии удаление не ведёт к рекурсивному вызову OnMotherColonyDied
     public void UnregisterColony(Colony colony)
     {
         if (_isMerging)

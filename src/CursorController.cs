@@ -93,7 +93,7 @@ public class CursorController : MonoBehaviour
         UpdateVisuals(_currentPos);
     }
 
-    // --- НОВЫЙ МЕТОД ОБНОВЛЕНИЯ ВИЗУАЛА ---
+    // --- ОБНОВЛЕНИЕ ВИЗУАЛА ---
     void UpdateVisuals(Vector2 mousePos)
     {
         // 1. Check Nest Existence (in UI mode the tether and ghost stay hidden)
@@ -153,7 +153,7 @@ public class CursorController : MonoBehaviour
         }
     }
 
-    // --- 3. ЛОГИКА ПРОВЕРКИ ---
+    // --- ЛОГИКА ПРОВЕРКИ ---
 
     bool CanBuildAt(Vector2 position)
     {
@@ -172,7 +172,7 @@ public class CursorController : MonoBehaviour
         return hitCount == 0;
     }
 
-    // --- 4. ЖИЗНЕННЫЙ ЦИКЛ ---
+    // --- ЖИЗНЕННЫЙ ЦИКЛ ---
 
     void OnDestroy()
     {

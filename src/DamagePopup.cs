@@ -4,9 +4,9 @@ using DG.Tweening;
 using Core.Pooling;
 
 /// <summary>
-/// Harasan çıkan damage popup'u. PoolManager üzerinden spawn/despawn edilir.
+/// Hasar popup'u. PoolManager üzerinden spawn/despawn edilir.
 /// </summary>
-public class DamagePopup : MonoBehaviour, Core.Pooling.IPoolable
+public class DamagePopup : MonoBehaviour, IPoolable
 {
     [SerializeField] private float _moveUpDistance = 0.8f;
     [SerializeField] private float _lifetime = 1f;

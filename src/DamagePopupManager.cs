@@ -4,7 +4,7 @@ using Core.Events;
 using Core.Pooling;
 
 /// <summary>
-/// Hasar event'lerini dinler ve harasan popup'ları spawn eder.
+/// Hasar event'lerini dinler ve hasar popup'larını spawn eder.
 /// Sahnede bir kez yerleştirin.
 /// </summary>
 public class DamagePopupManager : MonoBehaviour
@@ -21,7 +21,7 @@ public class DamagePopupManager : MonoBehaviour
     /// <summary>
     /// One live popup per target id; later hits on that id add to it instead of spawning another.
     /// </summary>
-    private System.Collections.Generic.Dictionary<int, DamagePopup> _activePopups = new System.Collections.Generic.Dictionary<int, DamagePopup>();
+    private Dictionary<int, DamagePopup> _activePopups = new Dictionary<int, DamagePopup>();
 
     private void Awake()
     {
@@ -59,9 +59,9 @@ public class DamagePopupManager : MonoBehaviour
         }
 
         // With no prefab or no pool the hit is dropped: no popup and no entry.
-        if (damagePopupPrefab == null || Core.Pooling.PoolManager.Instance == null) return;
+        if (damagePopupPrefab == null || PoolManager.Instance == null) return;
 
-        GameObject popupObj = Core.Pooling.PoolManager.Instance.Spawn(damagePopupPrefab, evt.position, Quaternion.identity, null);
+        GameObject popupObj = PoolManager.Instance.Spawn(damagePopupPrefab, evt.position, Quaternion.identity, null);
         if (popupObj == null) return;
         var popup = popupObj.GetComponent<DamagePopup>();
         if (popup == null) return;

@@ -39,7 +39,7 @@ public class EnemyUnit : MonoBehaviour, IDamageable
     private IObjectPool<EnemyUnit> _poolReference;
     private bool _isDying = false;
     
-    // --- NEW: SMART AI COMPONENTS ---
+    // --- SMART AI COMPONENTS ---
     private EvasiveMover _evasiveMover;
     private GroundMover _groundMover;
     

@@ -43,10 +43,9 @@ public class PlayerInputController : MonoBehaviour
         int cost;
         if (isExpanding)
         {
-            // Биомасса всегда списывается целыми числами
             cost = UpgradeManager.Instance != null ? 
                 UpgradeManager.Instance.GetNextColonyCost() : 
-                Mathf.CeilToInt(config.newColonyBaseCost);
+                config.newColonyBaseCost;
         }
         else
         {

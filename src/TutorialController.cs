@@ -6,7 +6,7 @@ using UI.Localization;
 using Core.Data;
 
 /// <summary>
-/// Güncellenmiş basit ve sağlam tutorial controller.
+/// Basit ve sağlam tutorial controller.
 /// ScriptableObject tabanlı konfigürasyon: `TutorialConfig`.
 /// </summary>
 public class TutorialController : MonoBehaviour

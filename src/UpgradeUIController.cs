@@ -385,12 +385,10 @@ public class UpgradeUIController : MonoBehaviour
         }
 
         var m = UpgradeManager.Instance;
-        if (m == null) return;
         int dmgLvl = m.DamageLevel;
         int spdLvl = m.SpeedLevel;
         int rngLvl = m.RangeLevel;
         int hpLvl = m.HealthLevel;
-        if (config == null) return;
 
         int dmgPrice = m.GetStatPrice(config.upgradeBaseDamage, dmgLvl);
         int spdPrice = m.GetStatPrice(config.upgradeBaseSpeed, spdLvl);

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 3 to 8: waves, enemies, clicks, colonies and income, played through the Game scene.</summary>
+    /// <summary>Waves, enemies, clicks, colonies and income, played through the Game scene.</summary>
     public class GameplayTests : Play
     {
         private static Colony[] Drones => All<Colony>().Where(c => !c.IsMother).ToArray();

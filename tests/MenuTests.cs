@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 1, 2, 15, 16, 17, 19, 21, 23: menus, tutorial, pause, end panels, language, saved data.
+    /// Menus, tutorial, pause, end panels, language, saved data.
     /// </summary>
     public class MenuTests : Play
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 9-14, 18, 20 and 22: the shop, mutations, HUD, popups, cursor, stage swap, sounds, panels.</summary>
+    /// <summary>The shop, mutations, HUD, popups, cursor, stage swap, sounds, panels.</summary>
     public class ShopTests : Play
     {
         private static string[] Popups() => All<DamagePopup>().Select(p => p.GetComponent<TMP_Text>().text).ToArray();

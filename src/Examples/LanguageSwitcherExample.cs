@@ -8,7 +8,7 @@ namespace Examples
     /// <summary>
     /// Example script showing how to add a language switcher to your UI.
     /// Attach this to a GameObject with buttons for English and Russian.
-    /// <summary>
+    /// </summary>
     public class LanguageSwitcherExample : MonoBehaviour
     {
         [Header("UI Elements")]

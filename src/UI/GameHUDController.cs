@@ -4,7 +4,7 @@ using TMPro;
 using Core.Events;
 using Core.Audio;
 using Core.Upgrades;
-using DG.Tweening; // Добавили для анимаций
+using DG.Tweening;
 
 namespace UI
 {

@@ -270,11 +270,11 @@ namespace UI
 
             // Uses the raycaster on the nearest canvas above the button, and falls back to the
             // first one found in the scene.
-            var raycaster = (UnityEngine.UI.GraphicRaycaster)null;
+            GraphicRaycaster raycaster = null;
             var canvases = btn.gameObject.GetComponentsInParent<Canvas>();
             foreach (var c in canvases)
             {
-                var gr = c.GetComponent<UnityEngine.UI.GraphicRaycaster>();
+                var gr = c.GetComponent<GraphicRaycaster>();
                 if (gr != null)
                 {
                     raycaster = gr;
@@ -282,7 +282,7 @@ namespace UI
                 }
             }
             if (raycaster == null)
-                raycaster = UnityEngine.Object.FindFirstObjectByType<UnityEngine.UI.GraphicRaycaster>();
+                raycaster = UnityEngine.Object.FindFirstObjectByType<GraphicRaycaster>();
 
             if (raycaster == null)
             {

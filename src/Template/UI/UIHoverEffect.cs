@@ -50,7 +50,7 @@ namespace Template.UI
 
         /// <summary>
         /// Sets the hover visual state (highlighted background)
-        /// <summary>
+        /// </summary>
         public void SetHoverState()
         {
             if (_targetImage != null)
@@ -61,7 +61,7 @@ namespace Template.UI
 
         /// <summary>
         /// Sets the normal visual state (transparent background)
-        /// <summary>
+        /// </summary>
         public void SetNormalState()
         {
             if (_targetImage != null)
