@@ -18,12 +18,11 @@ public class AudioDebugger : MonoBehaviour
         {
             Debug.Log("Playing SFX");
 
-            var sfxClip = TestSFX;
             // Pitch is picked between 0.8 and 1.2 on each press, so repeated presses of the same
             // clip sound slightly different.
             var pitch = Random.Range(0.8f, 1.2f);
 
-            EventBus<PlaySFXEvent>.Raise(new PlaySFXEvent(sfxClip, volumeScale: 1f, pitch: pitch));
+            EventBus<PlaySFXEvent>.Raise(new PlaySFXEvent(TestSFX, volumeScale: 1f, pitch: pitch));
         }
 
         if (kb.mKey.wasPressedThisFrame)

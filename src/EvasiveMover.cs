@@ -20,8 +20,6 @@ public class EvasiveMover : MonoBehaviour
         
         // Add simple sine wave offset to the direction
         float wave = Mathf.Sin(Time.time * waveFrequency) * waveMagnitude;
-        Vector2 dynamicDir = (baseDirection + (perpendicular * wave)).normalized;
-
-        return dynamicDir;
+        return (baseDirection + (perpendicular * wave)).normalized;
     }
 }
